@@ -1,0 +1,15 @@
+using System;
+
+namespace MelriLia.GTP
+{
+    public class ExternalDropArgs : EventArgs
+    {
+        public GanttRow OldRow;
+        public TimeItem TimeItem;
+        /// <summary>
+        /// Set to true by a handler to keep the item at its old time; the move offset is then
+        /// applied as zero.
+        /// </summary>
+        public bool RevertMoveInTime = false;
+    }
+}
