@@ -187,8 +187,8 @@ namespace MelriLia.GTP
       /// </summary>
       public bool FishEyeEnabled
       {
-        get { return _dateScalerGeneric.FishEyeEnabled; }
-        set { _dateScalerGeneric.FishEyeEnabled = value; }
+        get { return _dateScalerGeneric.FishEyeenabled; }
+        set { _dateScalerGeneric.FishEyeenabled = value; }
       }
 
 
@@ -262,12 +262,12 @@ namespace MelriLia.GTP
       }
 
       /// <summary>
-      /// Boxes is another name for DrawBoxDivider and reads and writes the same setting.
+      /// Whether the marker boxes are drawn; without them the ticks are drawn as ruler lines.
       /// </summary>
       public bool Boxes
     {
-        get { return _dateScalerGeneric.DrawBoxDivider; }
-        set { _dateScalerGeneric.DrawBoxDivider = value; }
+        get { return _dateScalerGeneric.Boxes; }
+        set { _dateScalerGeneric.Boxes = value; }
     }
 
       public bool BoxesOnDaysRulerOnTime
