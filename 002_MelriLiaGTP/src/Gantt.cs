@@ -703,18 +703,22 @@ namespace MelriLia.GTP
         /// <returns></returns>
         public virtual GanttRow FindRowForTimeItem(TimeItem ti)
         {
-            Point refpoint = ti.GetMiddlePoint();
+            Point refpoint = ti.TransformToVisual(this).Transform(ti.GetMiddlePoint());
 
             ti.IsHitTestVisible = false; //but as we dont have esential bugs this is possible...
             // The item is hidden from hit testing so the test finds what lies below it; the point
-            // is taken in main window coordinates.
-            HitTestResult htr = VisualTreeHelper.HitTest(Application.Current.MainWindow, refpoint);
+            // is taken in the Gantt's coordinates.
+            HitTestResult htr = VisualTreeHelper.HitTest(this, refpoint);
             ti.IsHitTestVisible = true;
 
-            if (htr.VisualHit != null && htr.VisualHit is GanttRow)
-                return htr.VisualHit as GanttRow;
-            else
-                return null;
+            // The hit lands on a visual inside a row's template, so the row is the first GanttRow
+            // above it.
+            for (DependencyObject d = htr != null ? htr.VisualHit : null; d != null; d = VisualTreeHelper.GetParent(d))
+            {
+                if (d is GanttRow)
+                    return d as GanttRow;
+            }
+            return null;
         }
         #endregion
 
