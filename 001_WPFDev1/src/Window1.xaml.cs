@@ -20,6 +20,12 @@ namespace WPFDev1
             s2.Show();
         }
 
+        private void button2_Click(object sender, RoutedEventArgs e)
+        {
+            var s3 = new Sample3();
+            s3.Show();
+        }
+
        
     }
 }
