@@ -33,6 +33,7 @@ namespace MelriLia.GTP
         }
         protected override Size ArrangeOverride(Size finalSize)
         {
+            foreach (UIElement c in this.Children) c.Arrange(new Rect(new Point(0, 0), finalSize));
             return base.ArrangeOverride(finalSize);
         }
 
