@@ -424,7 +424,8 @@ using System.Windows.Automation.Provider;
    /// <summary>
    /// Multi-select is updated only when no drag is active. Move is chosen when allowed, then a west
    /// or east resize area overrides it, west first. A resize is chosen even when AllowMove is
-   /// false. The mouse is captured only when some state was set.
+   /// false. The mouse is captured only when some state was set. The event is then handled, so the
+   /// row's list box neither changes the selection nor takes the capture.
    /// </summary>
    public virtual void HandleMouseDown(TimeItem timeItem, MouseButtonEventArgs e)
    {
@@ -439,6 +440,7 @@ using System.Windows.Automation.Provider;
    if(timeItem.PointInResizeWArea(localpoint)){_movestate = MoveState.resizew;}
    else if (timeItem.PointInResizeEArea(localpoint)){_movestate = MoveState.resizee;}
     if(_movestate!=MoveState.none) timeItem.CaptureMouse();
+    e.Handled = true;
    }
 
    /// <summary>
