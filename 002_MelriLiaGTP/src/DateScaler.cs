@@ -1110,7 +1110,7 @@ public List<DateScaleMark> ScaleMarkersLow
       public event EventHandler<TextOutOverrideArgs> OnTextOutOverride;
 
       /// <summary>
-      /// The text block is added to the canvas before the caller reads ActualWidth.
+      /// The text block is added to the canvas, measured and arranged before the caller reads ActualWidth.
       /// OnTextOutOverride may change the TextBlock or supply another element to use instead;
       /// either way it receives a fresh TranslateTransform to the given point, which callers then
       /// adjust.
@@ -1151,6 +1151,8 @@ public List<DateScaleMark> ScaleMarkersLow
         }
 
         dp.Children.Add(fe);
+        fe.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+        fe.Arrange(new Rect(fe.DesiredSize));
         fe.RenderTransform = new TranslateTransform() { X = x, Y = y };
         return fe;
       }
