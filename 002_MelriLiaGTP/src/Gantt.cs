@@ -809,7 +809,8 @@ namespace MelriLia.GTP
         #endregion
         internal object GetColumnFromName(string p)
         {
-            return this.DateScaler;
+            object column = string.IsNullOrEmpty(p) ? null : FindName(p);
+            return column ?? this.DateScaler;
         }
 
         internal System.Collections.Generic.Dictionary<object, TimeItem> _timeItemKeys;

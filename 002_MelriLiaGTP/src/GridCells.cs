@@ -167,7 +167,7 @@ namespace MelriLia.GTP
 
       Binding xbind2 = new Binding();
       xbind2.Source = this.OwningGanttRef.GetColumnFromName((element as GridCell).ColumnName);
-      xbind2.Path = new PropertyPath("Canvas.Left");
+      xbind2.Path = new PropertyPath("(Canvas.Left)");
       (element as GridCell).SetBinding(Canvas.LeftProperty, xbind2);
     }
     protected override DependencyObject GetContainerForItemOverride()
