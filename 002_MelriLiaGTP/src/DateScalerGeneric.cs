@@ -288,14 +288,14 @@ namespace MelriLia.GTP
 			// The widest allowed span is the time that fits when every pixelsForModeSwitch pixels
 			// hold one 100-year marker. CalcWidth is still zero when the constructor runs, so
 			// maxSpan starts at zero until CalculationAreaUpdate recomputes it with the real
-			// length.
+			// length; a zero maxSpan limits nothing.
 			maxSpan = new TimeSpan((long)((double)CalcWidth / pixelsForModeSwitch * timeLine.TicksPerScaleMarker(TimeResolution.years100)));
 
 			long lTimeVisible_ticks = timeLine.VisibleTime(_startTime, _stopTime) / 2;
 			long lDiffToMax = 0;
 			// When half the visible span exceeds half of maxSpan, lDiffToMax becomes negative and
 			// shrinks both ends symmetrically, one extra second inside the limit.
-			if (lTimeVisible_ticks > maxSpan.Ticks / 2)
+			if (maxSpan.Ticks > 0 && lTimeVisible_ticks > maxSpan.Ticks / 2)
 				lDiffToMax = maxSpan.Ticks / 2 - lTimeVisible_ticks - TicksInASecond;
 			// Move start and stop with half the difference between span and maxSpan:
 			_stopTime = timeLine.TrueTime(_stopTime, lDiffToMax);

@@ -47,6 +47,10 @@ namespace MelriLia.GTP.Tests
             var month = Assert.Single(scaler.DeferedTextOuts, t => t.format == TimeStrEnum.Month);
             Assert.Equal("March", month.text);
             Assert.True(month.y < days[0].y);
+
+            // Before it has a size a new scaler shows the three weeks from now.
+            var fresh = new DateScalerGeneric();
+            Assert.Equal(TimeSpan.FromDays(21), fresh.StopTime - fresh.StartTime);
         }
 
         [Fact]
