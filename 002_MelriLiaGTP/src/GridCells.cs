@@ -104,9 +104,8 @@ namespace MelriLia.GTP
 
     }
     /// <summary>
-    /// Moves the registration to the nearest Gantt ancestor. With no such ancestor, the old chart
-    /// still gets the call to RegisterGridCells after the cells are emptied, and then the reference
-    /// is dropped.
+    /// Moves the registration to the nearest Gantt ancestor. With no such ancestor, the cells are
+    /// emptied, unregistered from the old chart, and then the reference is dropped.
     /// </summary>
     internal void InitAncestorGanttRef()
     {
@@ -131,7 +130,7 @@ namespace MelriLia.GTP
       {
         _owningGanttRef = oolow;
         CleanForFree();
-        oolow.RegisterGridCells(this);
+        oolow.UnRegisterGridCells(this);
         _owningGanttRef = null;
       }
     }
