@@ -746,7 +746,9 @@ namespace MelriLia.GTP
               }
           }
 
-          return base.MeasureOverride(availableSize);
+          // The scaler asks for the whole (substituted) size; the base panel would ask for none.
+          base.MeasureOverride(availableSize);
+          return availableSize;
       }
 
       /// <summary>
