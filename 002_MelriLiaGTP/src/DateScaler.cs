@@ -1234,8 +1234,8 @@ public List<DateScaleMark> ScaleMarkersLow
 
       /// <summary>
       /// Draws a perpendicular tick from yhigh to ylow for each marker in this area that lies
-      /// within pixmin to pixmax. Note the whole loop stops at the first short-interval marker for
-      /// which RulerIsApplicable is true, rather than skipping it.
+      /// within pixmin to pixmax, skipping the short-interval markers for which RulerIsApplicable is
+      /// true, then the box divider lines when DrawBoxDivider is set.
       /// </summary>
       protected virtual void DrawBoxes1(Canvas dp, double pixmin, double pixmax, List<DateScaleMark> positions, double yhigh, double ylow, AreaEnum aArea)
       {
@@ -1247,7 +1247,7 @@ public List<DateScaleMark> ScaleMarkersLow
               {
                   if (!cupos.LongIntervall)
                       if (_dateScalerGeneric.RulerIsApplicable(cupos))
-                          return;
+                          continue;
                   pixpos = cupos.LinePos;
 
                   if (pixmax < pixpos) continue;
