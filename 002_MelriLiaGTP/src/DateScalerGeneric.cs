@@ -741,7 +741,7 @@ namespace MelriLia.GTP
 				case TimeResolution.secondsBy1000:
 					return x.ToString("mm:ss.ffff");
 				case TimeResolution.secondsBy10000:
-					return x.ToString("mm:fffff");
+					return x.ToString("mm:ss.fffff");
 			}
 
 			return resolution.ToString();
