@@ -443,6 +443,7 @@ namespace MelriLia.GTP
         {
             if (_datescaler == dateScaler)
             {
+                UnregisterDateScalerEvents();
                 _datescaler = null;
             }
         }
